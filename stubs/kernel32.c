@@ -177,7 +177,7 @@ int WritePrivateProfileString(const char *section, const char *key, const char *
         while (end > start && ini.lines[end - 1][0] == '\0')
             end--;
         memmove(ini.lines + end + 1, ini.lines + end, (ini.count++ - end) * sizeof(char *));
-        ini.lines[i = end] = strdup("");
+        ini.lines[i = end] = NULL;
     }
     free(ini.lines[i]);
     if (value != NULL)
