@@ -336,7 +336,7 @@ namespace Uninstaller
                      DelectDir(filePath);
                      if (v1.CompareTo(v2) < 0)
                      {
-                         CommonStartMenuPath += "\\Brother\\ADS-2700W";
+                         filePath = CommonStartMenuPath + "\\Brother\\ADS-2700W";
                          DelectDir(filePath);
                      }
                      RegistryKey regkey2 = Registry.LocalMachine;
@@ -357,7 +357,7 @@ namespace Uninstaller
                      DelectDir(filePath);
                      if (v1.CompareTo(v2) < 0)
                      {
-                         CommonStartMenuPath += "\\Brother\\ADS-2200";
+                         filePath = CommonStartMenuPath + "\\Brother\\ADS-2200";
                          DelectDir(filePath);
                      }
                      RegistryKey regkey2 = Registry.LocalMachine;
@@ -386,7 +386,7 @@ namespace Uninstaller
                      string conneityp = regsubkey.GetValue("ConnectType").ToString();
                      if (v1.CompareTo(v2) < 0)
                      {
-                         CommonStartMenuPath = CommonStartMenuPath + "\\Brother\\ADS-2700W_LAN " + sysCode;
+                         filePath = CommonStartMenuPath + "\\Brother\\ADS-2700W_LAN " + sysCode;
                          DelectDir(filePath);
                      }
                      regkey2.DeleteSubKey("SOFTWARE\\Wow6432Node\\Brother\\ADS-2700W\\ADS-2700W_LAN " + sysCode, false);
@@ -468,7 +468,9 @@ namespace Uninstaller
                 }
                 if (tn.Nodes.Count > 0)
                 {
-                    CheckAllChildNodes(tn, out mList);
+                    List<string> childList;
+                    CheckAllChildNodes(tn, out childList);
+                    mList.AddRange(childList);
                 }
             }
             return ifAllChecked;

@@ -100,7 +100,7 @@ namespace Uninstaller.Common
         public List<string> EnumSections()
         {
             List<string> reLines = new List<string>();
-            IntPtr returnString = System.Runtime.InteropServices.Marshal.AllocCoTaskMem(ConstantParam.MAX_SIZE);
+            IntPtr returnString = System.Runtime.InteropServices.Marshal.AllocCoTaskMem(ConstantParam.MAX_SIZE * 2);
             // The buffer holds names each ending in a null, with an extra null at the end. The
             // return value leaves out the final null. Subtracting one drops the last name's
             // terminator, so Split produces no empty trailing entry.
@@ -129,23 +129,29 @@ namespace Uninstaller.Common
             // A section larger than the buffer comes back truncated. A zero return, meaning empty,
             // missing or unreadable, yields an empty dictionary.
             uint returnValue = GetPrivateProfileSection(section, returnString, ConstantParam.MAX_SIZE, this.FilePath);
-            if (returnValue != 0)
+            try
             {
-                string sectionString = Marshal.PtrToStringAuto(returnString, (int)returnValue-1).ToString();
-
-                foreach (string section_value in sectionString.Split(new char[] { '\0' }))
+                if (returnValue != 0)
                 {
-                    // Each line must contain "=". Without one, IndexOf returns -1 and Substring
-                    // throws. A repeated key makes Add throw ArgumentException.
-                    string key = section_value.Substring(0, section_value.IndexOf("="));
-                    string value = section_value.Substring(section_value.IndexOf("=") + 1);
-                    // A literal backslash-n in the file becomes a real line break. For example,
-                    // "Line1\nLine2" displays on two lines.
-                    value = value.Replace("\\n", "\n");
-                    _ReDicKeyValues.Add(key, value);
+                    string sectionString = Marshal.PtrToStringAuto(returnString, (int)returnValue-1).ToString();
+
+                    foreach (string section_value in sectionString.Split(new char[] { '\0' }))
+                    {
+                        // Each line must contain "=". Without one, IndexOf returns -1 and Substring
+                        // throws. A repeated key makes Add throw ArgumentException.
+                        string key = section_value.Substring(0, section_value.IndexOf("="));
+                        string value = section_value.Substring(section_value.IndexOf("=") + 1);
+                        // A literal backslash-n in the file becomes a real line break. For example,
+                        // "Line1\nLine2" displays on two lines.
+                        value = value.Replace("\\n", "\n");
+                        _ReDicKeyValues.Add(key, value);
+                    }
                 }
             }
-            System.Runtime.InteropServices.Marshal.FreeCoTaskMem(returnString);
+            finally
+            {
+                System.Runtime.InteropServices.Marshal.FreeCoTaskMem(returnString);
+            }
             return _ReDicKeyValues;
         }
     }
