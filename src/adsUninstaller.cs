@@ -46,7 +46,7 @@ namespace Uninstaller
         #region "Variable"
         MsiUninstaller Mymsi = new MsiUninstaller(); 
         string twainame = "";
-        string delettext;
+        string deletetext;
         string canceltext;
         string confirmuninstall;
         string finishbutton;
@@ -68,7 +68,7 @@ namespace Uninstaller
         /// pattern under LanguageInfo and a culture-to-file map under SupportedLanguage. The chosen
         /// language file's "Section" supplies the texts.
         /// </summary>
-        private void setMutiStr()
+        private void setMultiStr()
         {
             CultureInfo culture = CultureInfo.InstalledUICulture;
             IniFile iniFileInfo = new IniFile(System.IO.Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location) + "\\Uninstaller.ini");
@@ -79,21 +79,21 @@ namespace Uninstaller
             {
                 source = System.IO.Path.Combine(System.IO.Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location), dicInfo["FilePath"]);
             }
-            string str2 = culture.Name;
+            string cultureName = culture.Name;
             Dictionary<string, string> dicSupport = iniFileInfo.EnumKeyValues("SupportedLanguage");
 
             // The lookup order is the full culture name such as "fr-CA", then its first two
             // letters "fr", then "en". If none of them is listed, langFilePath stays empty.
-            if (dicSupport.ContainsKey(str2))
+            if (dicSupport.ContainsKey(cultureName))
             {
                 // FilePath is a format pattern. For example, "Lang\{0}.ini" with the entry "fra"
                 // gives "Lang\fra.ini" under the executable's folder.
-                langFilePath = string.Format(source, dicSupport[str2]);
+                langFilePath = string.Format(source, dicSupport[cultureName]);
             }
             else
             {
                 // An empty or one-letter culture name would make Substring throw here.
-                string key = str2.Substring(0, 2);
+                string key = cultureName.Substring(0, 2);
                 if (dicSupport.ContainsKey(key))
                 {
                     langFilePath = string.Format(source, dicSupport[key]);
@@ -103,14 +103,14 @@ namespace Uninstaller
                     langFilePath = string.Format(source, dicSupport["en"]);
                 }
             }
-            IniFile iniFile1 = new IniFile(langFilePath);
-            Dictionary<string, string> dictionary = iniFile1.EnumKeyValues("Section");
+            IniFile langFile = new IniFile(langFilePath);
+            Dictionary<string, string> dictionary = langFile.EnumKeyValues("Section");
             // Every key read from the dictionary is required. A missing key throws
             // KeyNotFoundException, and nothing below catches it.
             this.button1.Text = dictionary["u_Next"];
             this.button2.Text = dictionary["u_Cancel"];
             this.label1.Text = dictionary["u_select"];
-            delettext = dictionary["u_delete"];
+            deletetext = dictionary["u_delete"];
             canceltext = dictionary["u_Cancel"];
             confirmuninstall = dictionary["u_confirm_uninstall"];
             finishbutton = dictionary["u_Finish"];
@@ -130,7 +130,7 @@ namespace Uninstaller
         private void changeView()
         {
             button1.Hide();
-            label1.Text = this.delettext;
+            label1.Text = this.deletetext;
             button2.Enabled = false;
             this.Size = new System.Drawing.Size(382, 150);
             // Lets the resize and label change paint before the progress bar appears.
@@ -151,7 +151,7 @@ namespace Uninstaller
         {
             // Must run before the sizing below, because button1 is measured with its localized
             // text.
-            setMutiStr();
+            setMultiStr();
 
             int height = this.button1.Height;
             float size = this.button1.Font.Size;
@@ -289,12 +289,12 @@ namespace Uninstaller
             string commonpath = Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData);
             Version v1 = System.Environment.OSVersion.Version;
             Version v2 = new Version("6.2");
-            DelectDir(windir + "\\twain_32\\ADS-2200\\");
-            DelectDir(windir + "\\twain_64\\ADS-2200\\");
-            DelectDir(programfilex86 + "\\Brother\\ADS-2200\\");
-            DelectDir(programfilex86 + "\\Brother\\Brother PushScan\\");
-            DelectDir(localApplicationPath + "\\ADS-2200\\");
-            DelectDir(commonpath + "\\Brother\\ADS-2200\\");
+            DeleteDir(windir + "\\twain_32\\ADS-2200\\");
+            DeleteDir(windir + "\\twain_64\\ADS-2200\\");
+            DeleteDir(programfilex86 + "\\Brother\\ADS-2200\\");
+            DeleteDir(programfilex86 + "\\Brother\\Brother PushScan\\");
+            DeleteDir(localApplicationPath + "\\ADS-2200\\");
+            DeleteDir(commonpath + "\\Brother\\ADS-2200\\");
  
             CommonStartMenuPath += "\\Microsoft\\Windows\\Start Menu\\Programs";
             // On OS version 6.2 and later the shortcut folder sits directly under Programs.
@@ -302,12 +302,12 @@ namespace Uninstaller
             if (v1.CompareTo(v2) >= 0)
             {
                 CommonStartMenuPath += "\\Brother ADS-2200";
-                DelectDir(CommonStartMenuPath);
+                DeleteDir(CommonStartMenuPath);
             }
             else
             {
                 CommonStartMenuPath += "\\Brother\\ADS-2200";
-                DelectDir(CommonStartMenuPath);
+                DeleteDir(CommonStartMenuPath);
             }
             RegistryKey regkey2 = Registry.LocalMachine;
             regkey2.DeleteSubKeyTree("SOFTWARE\\Wow6432Node\\Brother\\ADS-2200\\", false);
@@ -333,11 +333,11 @@ namespace Uninstaller
                  if (s == "Brother ADS-2700W")
                  {
                      filePath = windir + "\\twain_32\\ADS-2700W\\ADS-2700W";
-                     DelectDir(filePath);
+                     DeleteDir(filePath);
                      if (v1.CompareTo(v2) < 0)
                      {
                          filePath = CommonStartMenuPath + "\\Brother\\ADS-2700W";
-                         DelectDir(filePath);
+                         DeleteDir(filePath);
                      }
                      RegistryKey regkey2 = Registry.LocalMachine;
                      regkey2.DeleteSubKey("SOFTWARE\\Wow6432Node\\Brother\\ADS-2700W\\ADS-2700W_USB", false);
@@ -354,11 +354,11 @@ namespace Uninstaller
                   else if (s == "Brother ADS-2200")
                  {
                      filePath = windir + "\\twain_32\\ADS-2200\\ADS-2200";
-                     DelectDir(filePath);
+                     DeleteDir(filePath);
                      if (v1.CompareTo(v2) < 0)
                      {
                          filePath = CommonStartMenuPath + "\\Brother\\ADS-2200";
-                         DelectDir(filePath);
+                         DeleteDir(filePath);
                      }
                      RegistryKey regkey2 = Registry.LocalMachine;
                      regkey2.DeleteSubKey("SOFTWARE\\Wow6432Node\\Brother\\ADS-2200\\ADS-2200_USB", false);
@@ -379,15 +379,15 @@ namespace Uninstaller
                      // throw.
                      string sysCode = s.Substring(s.Length - 2);
                      filePath = windir + "\\twain_32\\ADS-2700W\\ADS-2700W LAN " + sysCode;
-                     DelectDir(filePath);
+                     DeleteDir(filePath);
                      RegistryKey regkey2 = Registry.LocalMachine;
                      RegistryKey regsubkey = regkey2.OpenSubKey(@"SOFTWARE\Brother\ADS-2700W\ADS-2700W_LAN " + sysCode);
                      string shortname = regsubkey.GetValue("ShortCutName").ToString();
-                     string conneityp = regsubkey.GetValue("ConnectType").ToString();
+                     string connectType = regsubkey.GetValue("ConnectType").ToString();
                      if (v1.CompareTo(v2) < 0)
                      {
                          filePath = CommonStartMenuPath + "\\Brother\\ADS-2700W_LAN " + sysCode;
-                         DelectDir(filePath);
+                         DeleteDir(filePath);
                      }
                      regkey2.DeleteSubKey("SOFTWARE\\Wow6432Node\\Brother\\ADS-2700W\\ADS-2700W_LAN " + sysCode, false);
                      regkey2.DeleteSubKey("SOFTWARE\\Brother\\ADS-2700W\\ADS-2700W_LAN " + sysCode, false);
@@ -415,7 +415,7 @@ namespace Uninstaller
         /// Deletes a folder tree bottom-up. Every exception is caught and ignored, so a locked file
         /// leaves the folder behind without any error. A missing folder is skipped.
         /// </summary>
-        public static void DelectDir(string srcPath)
+        public static void DeleteDir(string srcPath)
         {
             if (System.IO.Directory.Exists(srcPath))
             {
@@ -428,7 +428,7 @@ namespace Uninstaller
                     {
                         if (fi is DirectoryInfo)
                         {
-                            DelectDir(fi.FullName);
+                            DeleteDir(fi.FullName);
                         }
                         else
                         {

@@ -51,7 +51,7 @@ namespace Uninstaller.Tests
         static Form1 StartedForm()
         {
             Form1 form = new Form1();
-            typeof(Form1).GetMethod("setMutiStr", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(form, null);
+            typeof(Form1).GetMethod("setMultiStr", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(form, null);
             return form;
         }
 
@@ -187,7 +187,7 @@ namespace Uninstaller.Tests
         }
 
         [Test]
-        public void DelectDirRemovesATreeWithReadOnlyFilesAndSkipsAMissingPath()
+        public void DeleteDirRemovesATreeWithReadOnlyFilesAndSkipsAMissingPath()
         {
             string root = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
             Directory.CreateDirectory(Path.Combine(root, "a", "b"));
@@ -195,8 +195,8 @@ namespace Uninstaller.Tests
             File.WriteAllText(file, "x");
             File.SetAttributes(file, FileAttributes.ReadOnly);
 
-            Form1.DelectDir(root);
-            Form1.DelectDir(root);
+            Form1.DeleteDir(root);
+            Form1.DeleteDir(root);
 
             Assert.IsFalse(Directory.Exists(root));
         }
