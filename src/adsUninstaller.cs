@@ -154,8 +154,6 @@ namespace Uninstaller
             setMultiStr();
 
             int height = this.button1.Height;
-            float size = this.button1.Font.Size;
-            System.Drawing.FontStyle fontstyle = this.button1.Font.Style;
             // AutoSize lets button1 grow to fit the translated text. If it grew, both buttons take
             // that height so they stay equal. AutoSize is then switched off to freeze the size.
             this.button1.AutoSize = true;
@@ -433,7 +431,6 @@ namespace Uninstaller
                         else
                         {
                             String tempPath = fi.FullName;
-                            FileAttributes att = System.IO.File.GetAttributes(tempPath);
                             // File.Delete throws UnauthorizedAccessException on a read-only file,
                             // so the attributes are reset to Normal first.
                             System.IO.File.SetAttributes(tempPath, System.IO.FileAttributes.Normal);// 去除文件的只读属性 
@@ -444,7 +441,7 @@ namespace Uninstaller
                     // The recursive flag removes whatever is still left.
                     dir.Delete(true);
                 }
-                catch (Exception e)
+                catch (Exception)
                 {
 
                 }

@@ -107,7 +107,7 @@ namespace Uninstaller.Common
             uint returnValue = GetPrivateProfileSectionNames(returnString, ConstantParam.MAX_SIZE, this.FilePath);
             if (returnValue != 0)
             {
-                string sectionString = Marshal.PtrToStringAuto(returnString, (int)returnValue-1).ToString();
+                string sectionString = Marshal.PtrToStringAuto(returnString, (int)returnValue-1);
                 reLines.AddRange(sectionString.Split(new char[] { '\0' }));
             }
             System.Runtime.InteropServices.Marshal.FreeCoTaskMem(returnString);
@@ -133,7 +133,7 @@ namespace Uninstaller.Common
             {
                 if (returnValue != 0)
                 {
-                    string sectionString = Marshal.PtrToStringAuto(returnString, (int)returnValue-1).ToString();
+                    string sectionString = Marshal.PtrToStringAuto(returnString, (int)returnValue-1);
 
                     foreach (string section_value in sectionString.Split(new char[] { '\0' }))
                     {
